@@ -1,0 +1,10 @@
+namespace AssistantsSwitch.Enums
+{
+    internal enum UninstallationPhase
+    {
+        Confirm,       
+        Uninstall,
+        Finish,
+        Exit
+    }
+}
