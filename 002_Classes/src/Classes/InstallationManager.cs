@@ -174,6 +174,12 @@ namespace AssistantsSwitch.Managers
         }       
         
         [ComImport]
+        [Guid("00021401-0000-0000-C000-000000000046")]
+        internal class ShellLink
+        {
+        }
+
+        [ComImport]
         [Guid("000214F9-0000-0000-C000-000000000046")]
         [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         internal interface IShellLink : System.Runtime.InteropServices.ComTypes.IPersistFile
