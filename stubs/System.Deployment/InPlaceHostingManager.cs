@@ -95,7 +95,7 @@ namespace System.Deployment.Application
                     Attribute(description, "publisher"), Attribute(description, "suiteName") ?? "", product + ".appref-ms");
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(reference)));
                 File.WriteAllText(reference, "#!/bin/sh\nexec mono \"" + entryPoint + "\" \"$@\"\n");
-                chmod(reference, 0x1ED);
+                chmod(reference, Convert.ToInt32("755", 8));
             }, error => DownloadApplicationCompleted?.Invoke(this, new DownloadApplicationCompletedEventArgs(error)));
         }
 
