@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using AssistantsSwitch.Forms;
 using Xunit;
 
@@ -20,11 +23,41 @@ namespace AssistantsSwitch.Tests
                 + "<file name=\"TwojAsystent.exe.config\" /></asmv1:assembly>");
             string manifest = Path.Combine(folder, "deploy", "TwojAsystent.application");
             File.WriteAllText(manifest, "<asmv1:assembly xmlns:asmv1=\"urn:schemas-microsoft-com:asm.v1\" xmlns:asmv2=\"urn:schemas-microsoft-com:asm.v2\" xmlns=\"urn:schemas-microsoft-com:asm.v2\">"
-                + "<asmv1:description asmv2:publisher=\"Twój Asystent\" asmv2:suiteName=\"Twój Asystent\" asmv2:product=\"" + product + "\" />"
+                + "<asmv1:description asmv2:publisher=\"Twój Asystent\" asmv2:product=\"" + product + "\" />"
                 + "<deployment install=\"true\" />"
                 + "<dependency><dependentAssembly dependencyType=\"install\" codebase=\"Application Files/TwojAsystent_1_0/TwojAsystent.exe.manifest\" /></dependency>"
                 + "</asmv1:assembly>");
             return new Uri(manifest).AbsoluteUri;
+        }
+
+        private static string WriteHelperZip(string folder)
+        {
+            string helper = Directory.CreateDirectory(Path.Combine(folder, "helper")).FullName;
+            TestEnvironment.WriteProgram(Path.Combine(helper, "ApplicationSwitchClickOnceInstallation.exe"));
+            string zip = Path.Combine(folder, "ApplicationSwitchClickOnceInstallation.zip");
+            ZipFile.CreateFromDirectory(helper, zip);
+            return zip;
+        }
+
+        // Sends the first half of a file over HTTP on this machine, then resets the connection.
+        private static string ServeHalfOf(string file)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.BeginAcceptSocket(result =>
+            {
+                using (var socket = listener.EndAcceptSocket(result))
+                {
+                    byte[] bytes = File.ReadAllBytes(file);
+                    socket.Receive(new byte[4096]);
+                    socket.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + bytes.Length + "\r\n\r\n"));
+                    socket.Send(bytes, bytes.Length / 2, SocketFlags.None);
+                    System.Threading.Thread.Sleep(300);
+                    socket.LingerState = new LingerOption(true, 0);
+                }
+                listener.Stop();
+            }, null);
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/" + Path.GetFileName(file);
         }
 
         [Fact]
@@ -65,12 +98,8 @@ namespace AssistantsSwitch.Tests
         public void HelperButtonStartsTheDownloadedHelperAndCloses()
         {
             string folder = TestEnvironment.Enter("helper");
-            string helper = Directory.CreateDirectory(Path.Combine(folder, "helper")).FullName;
-            TestEnvironment.WriteProgram(Path.Combine(helper, "ApplicationSwitchClickOnceInstallation.exe"));
-            string zip = Path.Combine(folder, "ApplicationSwitchClickOnceInstallation.zip");
-            ZipFile.CreateFromDirectory(helper, zip);
             var form = new FormMain();
-            form.ProductInfo.ClickOnceInitUrl = new Uri(zip).AbsoluteUri;
+            form.ProductInfo.ClickOnceInitUrl = new Uri(WriteHelperZip(folder)).AbsoluteUri;
 
             var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByJob);
 
@@ -81,12 +110,14 @@ namespace AssistantsSwitch.Tests
             Assert.EndsWith(Path.Combine("ApplicationSwitchClickOnceInstallation", "ApplicationSwitchClickOnceInstallation.exe"), ran);
         }
 
-        [Fact]
-        public void HelperButtonReportsAMissingZip()
+        [Theory]
+        [InlineData("missing")]
+        [InlineData("cut off")]
+        public void HelperButtonReportsAMissingOrCutOffZip(string zip)
         {
-            string folder = TestEnvironment.Enter("helper-missing");
+            string folder = TestEnvironment.Enter("helper-" + zip);
             var form = new FormMain();
-            form.ProductInfo.ClickOnceInitUrl = new Uri(Path.Combine(folder, "missing.zip")).AbsoluteUri;
+            form.ProductInfo.ClickOnceInitUrl = zip == "missing" ? new Uri(Path.Combine(folder, "missing.zip")).AbsoluteUri : ServeHalfOf(WriteHelperZip(folder));
 
             var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByJob);
 

@@ -23,7 +23,7 @@ namespace AssistantsSwitch.Tests
             Assert.Equal(Path.Combine(appData, "UnInstaller\\", "AssistantsUninstaller.exe"), productInfo.UnInstallerApplicationFilePath);
             Assert.Equal(Path.Combine(appData, "Switch\\"), productInfo.SwitchApplicationDirectory);
             Assert.Equal(Path.Combine(appData, "status.txt"), productInfo.ProductConfigurationStatusFilePath);
-            Assert.Equal(Path.Combine("Programs", "Twój Asystent", "Twój Asystent", "Twój Asystent.appref-ms"), productInfo.ProductStartMenuReferenceFilePath);
+            Assert.Equal(Path.Combine("Programs", "Twój Asystent", "Twój Asystent.appref-ms"), productInfo.ProductStartMenuReferenceFilePath);
             Assert.Equal(Path.Combine("Programs", "Twój Asystent", "Odinstaluj Twojego Asystenta.lnk"), productInfo.UninstallationProductStatMenuFilePath);
             Assert.Equal("Twój Asystent.appref-ms", productInfo.ProductAutoStartFileReferencePath);
         }

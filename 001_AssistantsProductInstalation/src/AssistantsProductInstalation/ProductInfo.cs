@@ -125,7 +125,7 @@ namespace AssistantsProductInstalation
             get
             {
                 var file = ProductName + "." + ClickOnceProductReferenceExtension;
-                return Path.Combine(ProductStartMenuDirectoryPath, ProductName, file);
+                return Path.Combine(ProductStartMenuDirectoryPath, file);
             }
         }
         public string ProductConfigurationStatusFilePath

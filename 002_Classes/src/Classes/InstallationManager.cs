@@ -92,7 +92,7 @@ namespace AssistantsSwitch.Managers
             client.Headers.Add("User-Agent: Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0)");
             client.DownloadFileCompleted += (sender, e) =>
             {
-                if (!File.Exists(zipPath) || new FileInfo(zipPath).Length == 0)
+                if (e.Error != null || !File.Exists(zipPath) || new FileInfo(zipPath).Length == 0)
                 {
                     MessageBox.Show("brak pliku z aktualizacją");
                     return;
