@@ -120,19 +120,19 @@ namespace AssistantsSwitch.Managers
 
             Directory.CreateDirectory(ProductInfo.UninstallerApplicationDirectory);
             
-            foreach (var key in Properties.Resources.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true))
+            foreach (System.Collections.DictionaryEntry entry in Properties.Resources.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true))
             {
-                string resource = ((System.Collections.DictionaryEntry)key).Key.ToString();
-                if (((System.Collections.DictionaryEntry)key).Value is string)
+                string resource = entry.Key.ToString();
+                if (entry.Value is string)
                 {
-                    string fileContents = ((System.Collections.DictionaryEntry)key).Value.ToString();
+                    string fileContents = entry.Value.ToString();
                     File.WriteAllText(ProductInfo.UninstallerApplicationDirectory + GetFileName(resource), fileContents);
                     continue;
                 }
 
-                if (((System.Collections.DictionaryEntry)key).Value is byte[])
+                if (entry.Value is byte[])
                 {
-                    byte[] fileData = (byte[])((System.Collections.DictionaryEntry)key).Value;
+                    byte[] fileData = (byte[])entry.Value;
                     File.WriteAllBytes(ProductInfo.UninstallerApplicationDirectory + GetFileName(resource), fileData);
                 }
             }
