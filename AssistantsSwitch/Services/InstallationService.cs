@@ -95,16 +95,12 @@ namespace AssistantsSwitch.Services
         {
             try
             {
-                string appFileName = ProductInfo.ProductName + "." + ProductInfo.ClickOnceProductReferenceExtension;
-
                 if (e.Error != null)
                 {
                     MessageBox.Show("Could not download and install application. Error: " + e.Error.Message);
                 }
                 else
                 {
-                    WindowsSystemFactory.Create();
-
                     if (File.Exists(ProductInfo.ProductStartMenuReferenceFilePath))
                     {
                         if (File.Exists(ProductInfo.ProductAutoStartFileReferencePath))
