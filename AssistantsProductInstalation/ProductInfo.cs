@@ -4,7 +4,7 @@ namespace AssistantsProductInstalation
 {
     public class ProductInfo
     {
-        private readonly IWindowsSystem WindowSystem;
+        private readonly IWindowsSystem WindowsSystem;
 
         public string SwitchApplicationDirectory;
         public string ProductUserDirectory;
@@ -38,17 +38,17 @@ namespace AssistantsProductInstalation
 
         public ProductInfo(IWindowsSystem windowsSystem)
         {
-            WindowSystem = windowsSystem;
+            WindowsSystem = windowsSystem;
 
-            SwitchApplicationDirectory = Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName, "Switch\\");
+            SwitchApplicationDirectory = Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName, "Switch\\");
 
-            ProductUserDirectory = Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName + "\\");
+            ProductUserDirectory = Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName + "\\");
         }
         public string UninstallerApplicationDirectory
         {
             get
             {
-                return Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName, "UnInstaller\\");
+                return Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName, "UnInstaller\\");
             }
         }
 
@@ -56,28 +56,28 @@ namespace AssistantsProductInstalation
         {
             get
             {
-                return Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName);
+                return Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName);
             }
         }
         public string ProductStartMenuDirectoryPath
         {
             get
             {
-                return Path.Combine(WindowSystem.StartMenuDirectoryPath, "Programs", ProductName);
+                return Path.Combine(WindowsSystem.StartMenuDirectoryPath, "Programs", ProductName);
             }
         }
         public string AlternativeProductStartMenuDirectoryPath
         {
             get
             {
-                return Path.Combine(WindowSystem.StartMenuDirectoryPath, "Programs", AlternativeProductName);
+                return Path.Combine(WindowsSystem.StartMenuDirectoryPath, "Programs", AlternativeProductName);
             }
         }
         public string OriginProductStartMenuDirectoryPath
         {
             get
             {
-                return Path.Combine(WindowSystem.StartMenuDirectoryPath, "Programs", OriginProductName);
+                return Path.Combine(WindowsSystem.StartMenuDirectoryPath, "Programs", OriginProductName);
             }
         }
 
@@ -85,21 +85,21 @@ namespace AssistantsProductInstalation
         {
             get
             {
-                return Path.Combine(WindowSystem.CommonStartMenuDirectoryPath, "Programs", ProductName);
+                return Path.Combine(WindowsSystem.CommonStartMenuDirectoryPath, "Programs", ProductName);
             }
         }
         public string AlternativeProductCommonStartMenuDirectoryPath
         {
             get
             {
-                return Path.Combine(WindowSystem.CommonStartMenuDirectoryPath, "Programs", AlternativeProductName);
+                return Path.Combine(WindowsSystem.CommonStartMenuDirectoryPath, "Programs", AlternativeProductName);
             }
         }
         public string OriginProductCommonStartMenuDirectoryPath
         {
             get
             {
-                return Path.Combine(WindowSystem.CommonStartMenuDirectoryPath, "Programs", OriginProductName);
+                return Path.Combine(WindowsSystem.CommonStartMenuDirectoryPath, "Programs", OriginProductName);
             }
         }
 
@@ -107,7 +107,7 @@ namespace AssistantsProductInstalation
         {
             get
             {               
-                return Path.Combine(WindowSystem.StartMenuDirectoryPath, "Programs", ProductName, UninstallationProductName) + ".lnk";
+                return Path.Combine(WindowsSystem.StartMenuDirectoryPath, "Programs", ProductName, UninstallationProductName) + ".lnk";
             }
         }
 
@@ -115,7 +115,7 @@ namespace AssistantsProductInstalation
         {
             get
             {
-                return Path.Combine(WindowSystem.StartMenuDirectoryPath, "Programs", ProductName, UninstallationAlternativeProductName) + ".lnk";
+                return Path.Combine(WindowsSystem.StartMenuDirectoryPath, "Programs", ProductName, UninstallationAlternativeProductName) + ".lnk";
 
             }
         }
@@ -133,7 +133,7 @@ namespace AssistantsProductInstalation
             get
             {
                 var file = ProductConfigurationStatusFileName + ".txt";
-                return Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
+                return Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
             }
         }
         
@@ -142,7 +142,7 @@ namespace AssistantsProductInstalation
             get
             {
                 var file = ProductConfigurationIdFileName + ".txt";
-                return Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
+                return Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
             }
         }
         public string ProductConfigurationFilePath
@@ -150,7 +150,7 @@ namespace AssistantsProductInstalation
             get
             {
                 var file = ProductConfigurationFileName + ".json";
-                return Path.Combine(WindowSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
+                return Path.Combine(WindowsSystem.UserAppDirectoryPath, ProductUserDirectoryName, file);
             }
         }
 
@@ -168,7 +168,7 @@ namespace AssistantsProductInstalation
             get
             {
                 var file = ProductName + "." + ClickOnceProductReferenceExtension; 
-                return Path.Combine(WindowSystem.AutoStartDirectoryPath, file);
+                return Path.Combine(WindowsSystem.AutoStartDirectoryPath, file);
             }
         }
     }
