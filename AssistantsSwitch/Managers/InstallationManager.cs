@@ -59,11 +59,11 @@ namespace AssistantsSwitch.Managers
             }
 
             DirectoryInfo[] directories = directory.GetDirectories();            
-            foreach (DirectoryInfo usableDirectory in directories)
+            foreach (DirectoryInfo subdirectory in directories)
             {
-                ClearDirectory(usableDirectory.FullName);
-                if (usableDirectory.GetFiles().Length == 0)
-                    usableDirectory.Delete();
+                ClearDirectory(subdirectory.FullName);
+                if (subdirectory.GetFiles().Length == 0)
+                    subdirectory.Delete();
             }
         }
 

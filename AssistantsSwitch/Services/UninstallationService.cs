@@ -138,11 +138,11 @@ namespace AssistantsSwitch.Services
             }
 
             DirectoryInfo[] directories = directory.GetDirectories();
-            foreach (DirectoryInfo usableDirectory in directories)
+            foreach (DirectoryInfo subdirectory in directories)
             {
-                ClearDirectory(usableDirectory.FullName);
-                if(usableDirectory.GetFiles().Length == 0)
-                    usableDirectory.Delete();
+                ClearDirectory(subdirectory.FullName);
+                if(subdirectory.GetFiles().Length == 0)
+                    subdirectory.Delete();
             }
         }
 
