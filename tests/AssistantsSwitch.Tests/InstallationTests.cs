@@ -67,10 +67,10 @@ namespace AssistantsSwitch.Tests
             var form = new FormMain();
             form.ProductInfo.ClickOnceProductUrl = WriteDeployment(folder, "Twój Asystent");
 
-            var messages = TestEnvironment.Click(form, form.buttonInstall, shown => shown.Count > 0, out bool closedByJob);
+            var messages = TestEnvironment.Click(form, form.buttonInstall, shown => shown.Count > 0, out bool closedByProgram);
 
             Assert.Empty(messages);
-            Assert.True(closedByJob);
+            Assert.True(closedByProgram);
             Assert.Equal(100, form.progressBarInstallation.Value);
             Assert.True(File.Exists(form.ProductInfo.ProductAutoStartFileReferencePath));
             string entryPoint = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Apps", "Twój Asystent", "TwojAsystent.exe");
@@ -87,10 +87,10 @@ namespace AssistantsSwitch.Tests
             string url = WriteDeployment(folder, product);
             form.ProductInfo.ClickOnceProductUrl = product == "missing" ? url + ".missing" : url;
 
-            var messages = TestEnvironment.Click(form, form.buttonInstall, shown => shown.Count > 0, out bool closedByJob);
+            var messages = TestEnvironment.Click(form, form.buttonInstall, shown => shown.Count > 0, out bool closedByProgram);
 
             Assert.StartsWith(message, Assert.Single(messages));
-            Assert.False(closedByJob);
+            Assert.False(closedByProgram);
             Assert.False(File.Exists(form.ProductInfo.ProductAutoStartFileReferencePath));
         }
 
@@ -101,10 +101,10 @@ namespace AssistantsSwitch.Tests
             var form = new FormMain();
             form.ProductInfo.ClickOnceInitUrl = new Uri(WriteHelperZip(folder)).AbsoluteUri;
 
-            var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByJob);
+            var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByProgram);
 
             Assert.Empty(messages);
-            Assert.True(closedByJob);
+            Assert.True(closedByProgram);
             string ran = TestEnvironment.WaitForRun(folder);
             Assert.StartsWith(Path.GetTempPath(), ran);
             Assert.EndsWith(Path.Combine("ApplicationSwitchClickOnceInstallation", "ApplicationSwitchClickOnceInstallation.exe"), ran);
@@ -119,10 +119,10 @@ namespace AssistantsSwitch.Tests
             var form = new FormMain();
             form.ProductInfo.ClickOnceInitUrl = zip == "missing" ? new Uri(Path.Combine(folder, "missing.zip")).AbsoluteUri : ServeHalfOf(WriteHelperZip(folder));
 
-            var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByJob);
+            var messages = TestEnvironment.Click(form, form.buttonClickOnceInit, shown => shown.Count > 0, out bool closedByProgram);
 
             Assert.Equal(new[] { "brak pliku z aktualizacją" }, messages);
-            Assert.False(closedByJob);
+            Assert.False(closedByProgram);
         }
     }
 }

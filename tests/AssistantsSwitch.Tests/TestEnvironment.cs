@@ -52,7 +52,7 @@ namespace AssistantsSwitch.Tests
 
         // Runs the form on its own message loop and clicks the button once the form is shown. Every message box met
         // is closed and its text returned; once no box is open, the test closes the form when done holds, or after 60 seconds.
-        internal static List<string> Click(FormMain form, Button button, Func<List<string>, bool> done, out bool closedByJob)
+        internal static List<string> Click(FormMain form, Button button, Func<List<string>, bool> done, out bool closedByProgram)
         {
             var messages = new List<string>();
             bool closedByTest = false;
@@ -80,7 +80,7 @@ namespace AssistantsSwitch.Tests
                 };
                 Application.Run(form);
             }
-            closedByJob = !closedByTest;
+            closedByProgram = !closedByTest;
             return messages;
         }
     }
